@@ -525,7 +525,7 @@ namespace SYVILIA.DatabaseAccess
 
 			//the user wants to sort by artist
 			if(classifiedType.Equals("ByArtist"))
-				selectCmd		= "SELECT tblArtist.artistName "
+				selectCmd		= "SELECT DISTINCT tblArtist.artistName "
 									+ "FROM tblArtist "
 									+ "INNER JOIN tblFiles "
 									+ "ON tblArtist.artistID = tblFiles.artistID";
