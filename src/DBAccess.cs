@@ -754,7 +754,8 @@ namespace SYVILIA.DatabaseAccess
 				myCommand.Connection = connection;
 				myCommand.CommandType = CommandType.Text;
 				// The tag's genre number is used as an index into the list given to createGenres.
-				// A number outside that list throws and leaves AutoGenreID from the previous file.
+				// A number outside that list throws and leaves AutoGenreID at 0, no genre.
+				AutoGenreID = 0;
 				string genre = (string)arGenres[(int)workingMP3.id3Genre];
 
 					

@@ -87,6 +87,7 @@ namespace SYVILIA.DatabaseAccess.Tests
 			open();
 			string dir = folder(db, "genres");
 			insert(db, mp3(dir, "g.mp3", "Genre Artist", "Genre Album", 2));
+			insert(db, mp3(dir, "none.mp3", "Genre Artist", "Genre Album", 255));
 
 			Assert.Equal(genres.ToArray(), stored("SELECT genreName FROM tblGenre ORDER BY genreID"));
 			Assert.Equal(new[] { dir }, column(db.getClassifiedNodeData("ByGenre", "Country")));
