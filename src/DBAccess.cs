@@ -432,7 +432,10 @@ namespace SYVILIA.DatabaseAccess
 						myCommand.Connection = connection;
 						myCommand.CommandType = CommandType.Text;
 						if(this.genresExist())
+						{
+							disConnectDB();
 							return;
+						}
 
 						IEnumerator myEnum = arGenres.GetEnumerator();
 						myEnum.Reset();
