@@ -292,7 +292,7 @@ namespace SYVILIA.DatabaseAccess
 
 				
 				//if folder exists return true
-				AutoFolderID = short.Parse(ds.Tables["Folders"].Rows[0]["folderID"].ToString());
+				AutoFolderID = int.Parse(ds.Tables["Folders"].Rows[0]["folderID"].ToString());
 				return true;
 				
 			}
@@ -736,7 +736,7 @@ namespace SYVILIA.DatabaseAccess
 					daArtist.Update(ds.Tables["Artist"]);
 				}
 				else
-					AutoArtistID = short.Parse(ds.Tables["Artist"].Rows[0]["artistID"].ToString());
+					AutoArtistID = int.Parse(ds.Tables["Artist"].Rows[0]["artistID"].ToString());
 			}
 			catch(Exception ex)
 			{
@@ -810,7 +810,7 @@ namespace SYVILIA.DatabaseAccess
 					daAlbum.Update(ds.Tables["Album"]);
 				}
 				else
-					AutoAlbumID = short.Parse(ds.Tables["Album"].Rows[0]["albumID"].ToString());
+					AutoAlbumID = int.Parse(ds.Tables["Album"].Rows[0]["albumID"].ToString());
 			}
 			catch(Exception ex)
 			{
@@ -918,7 +918,7 @@ namespace SYVILIA.DatabaseAccess
 					// any other connection would not see this insert.
 					OleDbCommand 	idCMD	= new OleDbCommand("SELECT @@IDENTITY", e.Command.Connection);
 					//retrieve the autoincremented id
-					AutoArtistID = short.Parse(idCMD.ExecuteScalar().ToString());
+					AutoArtistID = int.Parse(idCMD.ExecuteScalar().ToString());
 				}
 			}
 			catch(Exception ex)
@@ -947,7 +947,7 @@ namespace SYVILIA.DatabaseAccess
 					// the last insert made on the same connection.
 					OleDbCommand 	idCMD	= new OleDbCommand("SELECT @@IDENTITY", e.Command.Connection);
 					//retrieve the autoincremented id
-					AutoAlbumID = short.Parse(idCMD.ExecuteScalar().ToString());
+					AutoAlbumID = int.Parse(idCMD.ExecuteScalar().ToString());
 				}
 			}
 			catch(Exception ex)
@@ -976,7 +976,7 @@ namespace SYVILIA.DatabaseAccess
 					// the last insert made on the same connection.
 					OleDbCommand 	idCMD	= new OleDbCommand("SELECT @@IDENTITY", e.Command.Connection);
 					//retrieve the autoincremented id
-					AutoFolderID = short.Parse(idCMD.ExecuteScalar().ToString());
+					AutoFolderID = int.Parse(idCMD.ExecuteScalar().ToString());
 				}
 			}
 			catch(Exception ex)

@@ -97,6 +97,8 @@ namespace SYVILIA.DatabaseAccess.Tests
 		public void UpdateFolderAddsANewFolderOnceAndKeepsItsID()
 		{
 			DBAccess db = open();
+			// AutoNumber keys are Long Integers: the IDs go past 32767.
+			stored("DELETE FROM sqlite_sequence WHERE name = 'tblFolders'; INSERT INTO sqlite_sequence VALUES ('tblFolders', 40000)");
 			string dir = Path.Combine(Path.GetTempPath(), "DBAccessTests", "update-folder");
 			Assert.False(db.updateFolder(Node, dir, 1, 0));
 			insert(db, mp3(dir, "f.mp3", "Folder Artist", "Folder Album", 0));
