@@ -621,7 +621,7 @@ namespace SYVILIA.DatabaseAccess
 			}
 		}
 		#endregion
-		#region Private Methos
+		#region Private Methods
 		
 		/// <summary>
 		/// This method updates the details of an existing file.
