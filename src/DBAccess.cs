@@ -759,7 +759,7 @@ namespace SYVILIA.DatabaseAccess
 				// The tag's genre number is used as an index into the list given to createGenres.
 				// A number outside that list throws and leaves AutoGenreID at 0, no genre.
 				AutoGenreID = 0;
-				string genre = (string)arGenres[(int)workingMP3.id3Genre];
+				string genre = (string)arGenres[workingMP3.id3Genre];
 
 					
 				string cmdTxt	= "SELECT genreID FROM tblGenre "
